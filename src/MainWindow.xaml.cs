@@ -182,6 +182,7 @@ namespace Windroplr
             // Blocks new drops, screenshots and notes while an upload runs, so only one upload is
             // active at a time.
             DisableUpload();
+            trayIcon.ContextMenu.Items.Insert(0, this.cancelCurrentUpload);
         }
 
         /// <summary>
@@ -194,7 +195,8 @@ namespace Windroplr
         {
             // Stored so that clicking the balloon shown below copies this URL.
             this.lastLink = url;
-            
+            trayIcon.ContextMenu.Items.Remove(this.cancelCurrentUpload);
+
             // Saved before EnableUpload, so the Last drops menu already holds the new entry once
             // drops are allowed again.
             AddToLastDrops(context, url);
@@ -262,7 +264,7 @@ namespace Windroplr
             
             if (result == MessageBoxResult.Yes)
             {
-                Console.WriteLine("would launch browser");
+                LaunchDroplrSite();
             }
         }
         #endregion
@@ -324,11 +326,16 @@ namespace Windroplr
 
         private void Window_Closed(object sender, EventArgs e)
         {
-            // The timer and tray icon are created in the constructor. Both are null-checked here
-            // anyway, so closing stays harmless if setup threw partway.
+            // The timer, tray icon and hotkeys are created in the constructor. All are null-checked
+            // here anyway, so closing stays harmless if setup threw partway.
             if (fadeTimer != null)
             {
                 fadeTimer.Dispose();
+            }
+
+            if (hook != null)
+            {
+                hook.Dispose();
             }
 
             if (trayIcon != null)

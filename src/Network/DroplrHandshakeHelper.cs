@@ -28,7 +28,9 @@ namespace Windroplr.Network {
         /// Receives the signed credential-check headers and answers with a status character
         /// followed by the key or an error text.
         /// </summary>
-        private static readonly string DROPLR_HANDSHAKE_URL = "https://api2.droplr.com/handshake.php";
+        private static string DROPLR_HANDSHAKE_URL {
+            get { return Windroplr.Properties.Settings.Default.ApiUrl + "handshake.php"; }
+        }
 
         private readonly string username;
         private readonly string password;

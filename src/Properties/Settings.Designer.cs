@@ -143,5 +143,29 @@ namespace Windroplr.Properties {
                 this["DroplrApiKey"] = value;
             }
         }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://api2.droplr.com/")]
+        public string ApiUrl {
+            get {
+                return ((string)(this["ApiUrl"]));
+            }
+            set {
+                this["ApiUrl"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://api.twitter.com/")]
+        public string SignInUrl {
+            get {
+                return ((string)(this["SignInUrl"]));
+            }
+            set {
+                this["SignInUrl"] = value;
+            }
+        }
     }
 }

@@ -6,12 +6,12 @@ namespace Windroplr.Util
     public class ResponseUtil
     {
         /// <summary>
-        /// Tests the first byte for the value 1, not the character '1'. An empty array throws
+        /// Tests the first byte for the character '1'. An empty array throws
         /// IndexOutOfRangeException.
         /// </summary>
         public static bool IsSuccess(byte[] response)
         {
-            return response[0] == 1;
+            return response[0] == '1';
         }
 
         /// <summary>

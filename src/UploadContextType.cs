@@ -1,0 +1,11 @@
+namespace Windroplr
+{
+    public enum UploadContextType
+    {
+        File,
+        Archive,
+        Text,
+        Link,
+        TemporaryFile
+    }
+}
