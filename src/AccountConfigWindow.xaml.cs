@@ -130,9 +130,11 @@ namespace Windroplr
                 INSTANCE = null;
             }
 
-            if (this.helper != null)
+            // Read once: a handshake that finishes meanwhile sets this.helper to null.
+            DroplrHandshakeHelper helper = this.helper;
+            if (helper != null)
             {
-                this.helper.Cancel();
+                helper.Cancel();
             }
         }
 
@@ -194,8 +196,13 @@ namespace Windroplr
         private void CancelVerificationButton_Click(object sender, RoutedEventArgs e)
         {
             // After Cancel, this.helper is set to null so any late callback from the old helper
-            // fails the identity check.
-            this.helper.Cancel();
+            // fails the identity check. It is read once, as a handshake that finishes meanwhile
+            // sets it to null itself.
+            DroplrHandshakeHelper helper = this.helper;
+            if (helper != null)
+            {
+                helper.Cancel();
+            }
             this.helper = null;
             this.ShowCredentials();
         }

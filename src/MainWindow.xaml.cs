@@ -42,7 +42,7 @@ namespace Windroplr
 
         /// <summary>
         /// Link from the last successful upload. A click on the next balloon copies it, then the
-        /// click handler clears it.
+        /// click handler clears it. A failed upload clears it too.
         /// </summary>
         private string lastLink;
 
@@ -69,7 +69,7 @@ namespace Windroplr
             = new ImageBrush(new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/windroplr;component/Images/dropzone.png")));
 
         private static ImageBrush DISABLED_BACKGROUND
-            = new ImageBrush(new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/windroplr;component/Images/dropzone.png")));
+            = new ImageBrush(new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/windroplr;component/Images/dropzone.png"))) { Opacity = 0.5 };
 
         /// <summary>
         /// Tray icon for the idle state. DISABLED_ICON replaces it while an upload runs.
@@ -225,6 +225,8 @@ namespace Windroplr
         {
             // The cancel entry is removed here, after a failure.
             trayIcon.ContextMenu.Items.Remove(this.cancelCurrentUpload);
+            // so that a click on the error balloon copies no earlier link
+            this.lastLink = null;
 
             // Drops are re-enabled before the balloon is shown, so the widget is usable even if
             // the balloon is ignored.

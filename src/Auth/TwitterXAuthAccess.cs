@@ -16,6 +16,7 @@ namespace Windroplr.Auth
     {
         private static readonly string AUTH_URL = "https://api.twitter.com/oauth/access_token";
         private static readonly string CONSUMER_KEY = "YOUR_CONSUMER_KEY";
+        private static readonly string CONSUMER_SECRET = "YOUR_CONSUMER_SECRET";
         private static readonly string AUTH_MODE = "client_auth";
         private static readonly string OAUTH_HEADER = "OAuth oauth_consumer_key=\"{0}\", oauth_nonce=\"{1}\", oauth_signature_method=\"{2}\", oauth_signature=\"{3}\", oauth_timestamp=\"{4}\", oauth_token=\"{5}\", oauth_version=\"{6}\"";
 
@@ -46,8 +47,11 @@ namespace Windroplr.Auth
             // Left empty: this flow has no token yet. The key must still exist because
             // GetOAuthHeader reads it.
             oAuthParams.Add("oauth_token", "");
-            oAuthParams.Add("oauth_version", "1.0a");
+            oAuthParams.Add("oauth_version", "1.0");
             requestParams = new Dictionary<string, string>();
+            requestParams.Add("x_auth_username", username);
+            requestParams.Add("x_auth_password", password);
+            requestParams.Add("x_auth_mode", AUTH_MODE);
         }
 
         /// <summary>
@@ -86,7 +90,7 @@ namespace Windroplr.Auth
 
         public static string UrlEncode(string url)
         {
-            return url;
+            return Windroplr.Util.RequestUtil.UrlEncode(url);
         }
 
         public void CreateSignature()
@@ -105,15 +109,19 @@ namespace Windroplr.Auth
 
             // Sorted with the default string comparer over the whole "key=value" text.
             var paramsList = list.OrderBy(s => s);
-            string paramsString = method + '&' + UrlEncode(AUTH_URL);
+            string paramsString = "";
             foreach (string str in paramsList)
             {
                 paramsString += '&' + str;
             }
+            string baseString = method + '&' + UrlEncode(AUTH_URL) + '&' + UrlEncode(paramsString.Substring(1));
+
+            // Signed with HMAC-SHA1, keyed with the consumer secret and the (empty) token secret.
+            hmacSha1 = new HMACSHA1(Encoding.ASCII.GetBytes(UrlEncode(CONSUMER_SECRET) + '&'));
 
             // Call this at most once per instance: Dictionary.Add throws if "oauth_signature"
             // already exists.
-            oAuthParams.Add("oauth_signature", paramsString);
+            oAuthParams.Add("oauth_signature", Convert.ToBase64String(hmacSha1.ComputeHash(Encoding.ASCII.GetBytes(baseString))));
         }
 
         /// <summary>

@@ -131,6 +131,8 @@ namespace Windroplr.Network {
                     Console.WriteLine("Failed to obtain Droplr API key: " + we.Message);
                     listener.HandshakeFailed(this, we);
                     return;
+                } finally {
+                    wc.Dispose();
                 }
             } catch (ThreadAbortException tae) {
                 Console.WriteLine("Handshake operation aborted: " + tae.Message);

@@ -14,21 +14,24 @@ namespace Windroplr.Util {
 
 		public static bool IsAutoStartEnabled() {
 			// The key is opened writable, although this method only reads the value.
-			RegistryKey rk = Registry.CurrentUser.OpenSubKey(RUN_LOCATION, true);
-			return rk.GetValue(KEY_NAME) != null;
+			using(RegistryKey rk = Registry.CurrentUser.OpenSubKey(RUN_LOCATION, true)) {
+				return rk.GetValue(KEY_NAME) != null;
+			}
 		}
 
 		public static void SetAutoStart(string entryPath) {
-			RegistryKey rk = Registry.CurrentUser.OpenSubKey(RUN_LOCATION, true);
-			rk.SetValue(KEY_NAME, entryPath);
+			using(RegistryKey rk = Registry.CurrentUser.OpenSubKey(RUN_LOCATION, true)) {
+				rk.SetValue(KEY_NAME, entryPath);
+			}
 		}
 
 		public static void UnsetAutoStart() {
-			RegistryKey rk = Registry.CurrentUser.OpenSubKey(RUN_LOCATION, true);
-			// Checked first because DeleteValue with a single argument throws when the value is
-			// missing.
-			if(rk.GetValue(KEY_NAME) != null) {
-				rk.DeleteValue(KEY_NAME);
+			using(RegistryKey rk = Registry.CurrentUser.OpenSubKey(RUN_LOCATION, true)) {
+				// Checked first because DeleteValue with a single argument throws when the value is
+				// missing.
+				if(rk.GetValue(KEY_NAME) != null) {
+					rk.DeleteValue(KEY_NAME);
+				}
 			}
 		}
 	}

@@ -16,11 +16,12 @@ namespace Windroplr.Util {
 		/// </summary>
 		private static string GetFileMimeType(string filename) {
 			string extension = Path.GetExtension(filename).ToLower();
-			RegistryKey regKey =
-					Registry.ClassesRoot.OpenSubKey(extension);
+			using(RegistryKey regKey =
+					Registry.ClassesRoot.OpenSubKey(extension)) {
 
-			if(regKey != null && regKey.GetValue("Content Type") != null) {
-				return regKey.GetValue("Content Type").ToString();
+				if(regKey != null && regKey.GetValue("Content Type") != null) {
+					return regKey.GetValue("Content Type").ToString();
+				}
 			}
 
 			return "application/octet-stream";
@@ -60,14 +61,16 @@ namespace Windroplr.Util {
 
 		/// <summary>
 		/// Joins the pairs as key=value&amp; and then drops the last '&amp;', so {a:1, b:2} becomes
-		/// "a=1&amp;b=2".
+		/// "a=1&amp;b=2", and no pairs become "".
 		/// </summary>
 		public static string ParametersToString(IDictionary<string, string> parameters) {
 			StringBuilder qb = new StringBuilder();
 			foreach(KeyValuePair<string, string> param in parameters) {
 				qb.AppendFormat("{0}={1}&", UrlEncode(param.Key), UrlEncode(param.Value));
 			}
-			qb.Remove(qb.Length - 1, 1);
+			if(qb.Length > 0) {
+				qb.Remove(qb.Length - 1, 1);
+			}
 
 			return qb.ToString();
 		}

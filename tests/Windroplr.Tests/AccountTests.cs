@@ -45,6 +45,44 @@ namespace Windroplr.Tests
             return Uri.EscapeDataString(value);
         }
 
+        private static Dictionary<string, string> OAuthValues(string header)
+        {
+            Assert.StartsWith("OAuth ", header);
+            return Regex.Matches(header, "(\\w+)=\"([^\"]*)\"").Cast<Match>()
+                .ToDictionary(m => m.Groups[1].Value, m => Uri.UnescapeDataString(m.Groups[2].Value));
+        }
+
+        private static void AssertHmacSha1(string key, string baseString, string signature)
+        {
+            using (HMACSHA1 hmac = new HMACSHA1(Encoding.ASCII.GetBytes(key)))
+            {
+                Assert.Equal(Convert.ToBase64String(hmac.ComputeHash(Encoding.ASCII.GetBytes(baseString))), signature);
+            }
+        }
+
+        [Fact]
+        public void XAuthHeaderIsSignedOverTheSignInParameters()
+        {
+            Windroplr.Auth.TwitterXAuthAccess access = new Windroplr.Auth.TwitterXAuthAccess("bob smith", "p@ss", "POST");
+            access.CreateSignature();
+            Dictionary<string, string> oauth = OAuthValues(access.GetOAuthHeader());
+
+            string parameters = string.Join("&", new[]
+            {
+                "oauth_consumer_key=" + Encode(oauth["oauth_consumer_key"]),
+                "oauth_nonce=" + Encode(oauth["oauth_nonce"]),
+                "oauth_signature_method=HMAC-SHA1",
+                "oauth_timestamp=" + oauth["oauth_timestamp"],
+                "oauth_token=",
+                "oauth_version=1.0",
+                "x_auth_mode=client_auth",
+                "x_auth_password=p%40ss",
+                "x_auth_username=bob%20smith",
+            });
+            Assert.Equal("1.0", oauth["oauth_version"]);
+            AssertHmacSha1("YOUR_CONSUMER_SECRET&", "POST&" + Encode("https://api.twitter.com/oauth/access_token") + "&" + Encode(parameters), oauth["oauth_signature"]);
+        }
+
         [Fact]
         public void SignatureIsHmacSha1OverTheOAuthBaseString()
         {
@@ -56,9 +94,7 @@ namespace Windroplr.Tests
             string header = builder.GenerateAuthorizationHeader();
 
             Assert.Equal(header, request.Headers[HttpRequestHeader.Authorization]);
-            Assert.StartsWith("OAuth ", header);
-            Dictionary<string, string> oauth = Regex.Matches(header, "(\\w+)=\"([^\"]*)\"").Cast<Match>()
-                .ToDictionary(m => m.Groups[1].Value, m => Uri.UnescapeDataString(m.Groups[2].Value));
+            Dictionary<string, string> oauth = OAuthValues(header);
             Assert.Equal("HMAC-SHA1", oauth["oauth_signature_method"]);
             Assert.Equal("at", oauth["oauth_token"]);
             Assert.Equal("ck", oauth["oauth_consumer_key"]);
@@ -75,11 +111,7 @@ namespace Windroplr.Tests
                 "x_auth_username=bob%20smith",
                 "z=last",
             });
-            string baseString = "POST&" + Encode("http://localhost:8080/1/verify.xml") + "&" + Encode(parameters);
-            using (HMACSHA1 hmac = new HMACSHA1(Encoding.ASCII.GetBytes("cs%20secret&ats")))
-            {
-                Assert.Equal(Convert.ToBase64String(hmac.ComputeHash(Encoding.ASCII.GetBytes(baseString))), oauth["oauth_signature"]);
-            }
+            AssertHmacSha1("cs%20secret&ats", "POST&" + Encode("http://localhost:8080/1/verify.xml") + "&" + Encode(parameters), oauth["oauth_signature"]);
         }
     }
 }
