@@ -116,7 +116,7 @@ namespace Windroplr
         {
             this.usernameTextbox.Text = Properties.Settings.Default.Username;
             this.loading.Left = 90;
-            this.loading.Image = global::Windroplr.Properties.Resources.loader;
+            this.loading.Image = Properties.Resources.loader;
         }
 
         /// <summary>

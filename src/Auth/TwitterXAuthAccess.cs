@@ -76,15 +76,13 @@ namespace Windroplr.Auth
         public static string EncodeBase64(string toEncode)
         {
             byte[] toEncodeAsBytes = System.Text.Encoding.UTF8.GetBytes(toEncode);
-            string returnValue = System.Convert.ToBase64String(toEncodeAsBytes);
-            return returnValue;
+            return System.Convert.ToBase64String(toEncodeAsBytes);
         }
 
         public static string DecodeBase64(string toDecode)
         {
             byte[] todecodeByte = Convert.FromBase64String(toDecode);
-            string returnValue = Encoding.UTF8.GetString(todecodeByte);
-            return returnValue;
+            return Encoding.UTF8.GetString(todecodeByte);
         
         }
 
@@ -102,9 +100,9 @@ namespace Windroplr.Auth
             {
                 list.Add(string.Format("{0}={1}", pair.Key, UrlEncode(pair.Value)));
             }
-            foreach (KeyValuePair<string, string> pair2 in requestParams)
+            foreach (KeyValuePair<string, string> pair in requestParams)
             {
-                list.Add(string.Format("{0}={1}", pair2.Key, UrlEncode(pair2.Value)));
+                list.Add(string.Format("{0}={1}", pair.Key, UrlEncode(pair.Value)));
             }
 
             // Sorted with the default string comparer over the whole "key=value" text.
